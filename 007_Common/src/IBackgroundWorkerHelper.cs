@@ -1,0 +1,7 @@
+/// <summary>
+/// Callback that carries out the work on the background thread.
+/// </summary>
+public interface IBackgroundWorkerHelper
+{
+    void BackgroundWorker_MainWork_BackgroundThread();
+}
