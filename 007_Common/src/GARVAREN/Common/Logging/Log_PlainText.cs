@@ -106,7 +106,7 @@ namespace GARVAREN.Common.Logging
         /// Write failures, such as a locked file or missing folder, are swallowed, so logging never
         /// throws to the caller.
         /// </summary>
-        protected void WriteToFile(string msg)
+        protected virtual void WriteToFile(string msg)
         {
             try
             {

@@ -19,7 +19,7 @@ namespace GARVAREN.Common.Logging
         {
 
             // Type 1 selects the plain-text logger, and any other value selects NLog.
-            if (GeneralLibrary.GetLoggingType() == 1)
+            if (SharedCode.General_Library.GetLoggingType() == 1)
             {
                 mediationLogger = new GARVAREN_Logger_PlainText("OTHER");
             }
