@@ -45,6 +45,7 @@ namespace GARVAREN.Soraco
             ErrorMessage = "";
             // Reset so a rerun of the same instance does not keep a previous outcome.
             GenerateTrialLicense = false;
+            returnMsg = string.Empty;
 
             List<string> processNames = new List<string>();            
             // Duplicate processes abort before any validation, leaving AllOk false with the
@@ -72,9 +73,9 @@ namespace GARVAREN.Soraco
                 backgroundProcessing.UpdateMainProgressBar(2);
             }
 
-            // This local hides the returnMsg property, so the validator message is never stored on
-            // it.
-            string returnMsg = string.Empty;
+            // A property can't be passed by ref, so the validator's message comes back in this local
+            // and is kept on the returnMsg property below.
+            string message = string.Empty;
             bool noNetwork = false;
 
             string code = GarvarenQlmLicensing.GetLicenseCode(licenseFile);
@@ -87,11 +88,11 @@ namespace GARVAREN.Soraco
                     backgroundProcessing.UpdateMainProgressBar(3);
                 }
 
-                AllOk = lv.ValidateLicenseAtStartup(ELicenseBinding.UserDefined, ref noNetwork, ref returnMsg);
+                AllOk = lv.ValidateLicenseAtStartup(ELicenseBinding.UserDefined, ref noNetwork, ref message);
 
                 // Exact text match; only the no-key case asks the caller to create a trial
                 // license, other failures do not.
-                if (!AllOk && returnMsg == "No license key was found.")
+                if (!AllOk && message == "No license key was found.")
                 {
                     GenerateTrialLicense = true;
                 }
@@ -103,8 +104,9 @@ namespace GARVAREN.Soraco
                     backgroundProcessing.UpdateMainProgressBar(3);
                 }
 
-                AllOk = lv.ValidateLicenseAtStartup(code, ref noNetwork, ref returnMsg);
+                AllOk = lv.ValidateLicenseAtStartup(code, ref noNetwork, ref message);
             }
+            returnMsg = message;
         }
     }
 }

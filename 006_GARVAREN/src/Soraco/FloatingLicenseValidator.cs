@@ -1,6 +1,6 @@
 using System.Reflection;
 using QlmLicenseLib;
-using SharedCode;
+using GARVAREN.SharedCode;
 
 namespace GARVAREN.Soraco
 {

@@ -163,10 +163,10 @@ namespace GARVAREN.Soraco
         public static bool GetTheLicenseOnBackgroundThread(string licenseFile, string application,
             IProductDefinitionDecorator prodDefinition, out string errMsg)
         {
-            return GetTheLicenseOnBackgroundThread(licenseFile, application, prodDefinition, out errMsg);
+            return GetTheLicenseOnBackgroundThread(licenseFile, application, prodDefinition as IProductDefinition, out errMsg);
         }
         public static bool GetTheLicenseOnBackgroundThread(string licenseFile, string application,
-            ProductDefinition prodDefinition, out string errMsg)
+            IProductDefinition prodDefinition, out string errMsg)
         {
             BMCheckForLicense checkForLic = new BMCheckForLicense(licenseFile, application, prodDefinition);
             checkForLic.DoWork(null);
