@@ -13,6 +13,13 @@ public interface ApplicationInterface
     void ShowEventLog_AssemblyStructure();
     }
 
+/// <summary>
+/// Events the host may subscribe to; the tool raises none.
+/// </summary>
+public interface ApplicationEvents
+    {
+    }
+
 static class ApplicationStatic
     {
     static public void ShowClearFlagTool(SoracoLicensing licManager)

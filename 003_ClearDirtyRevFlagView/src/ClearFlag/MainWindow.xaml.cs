@@ -44,6 +44,9 @@ namespace ClearDirtyRevFlag.View.ClearFlag
             this.appLicensing = licManager;
 
             this.VModel = new VMClearDirtyRevFlag();
+            // Loaded before the search handler is hooked, so the searches that the loaded options
+            // start leave the grid's columns to MainWindow_Loaded.
+            this.VModel.LoadUserOptions();
             this.DataContext = VModel;
 
             VModel.SearchClicked += VModel_SearchClicked;
@@ -262,6 +265,7 @@ namespace ClearDirtyRevFlag.View.ClearFlag
         private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
             SharedCode.WinPositions.SaveWindowPosition(this);
+            this.VModel.SaveUserOptions();
             // Releases the licence on every close path, including cancel and error.
             this.appLicensing.ReleaseLicense();
         }
