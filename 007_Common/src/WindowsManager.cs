@@ -62,7 +62,7 @@ public class WindowsManager : IWindowsManager
     public void SaveWindowPosition(Window win)
     {
         Dictionary<string, string> positions = ReadPositions();
-        Rect bounds = win.RestoreBounds.IsEmpty ? new Rect(win.Left, win.Top, win.ActualWidth, win.ActualHeight) : win.RestoreBounds;
+        Rect bounds = win.RestoreBounds;
         positions[win.GetType().FullName] = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", bounds.Left, bounds.Top, bounds.Width, bounds.Height);
         List<string> lines = new List<string>();
         foreach (KeyValuePair<string, string> pair in positions)
