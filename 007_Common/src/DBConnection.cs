@@ -39,12 +39,10 @@ public class DBConnection : IDatabaseConnection
         error = false;
         try
         {
-            using (DbConnection con = factory.CreateConnection())
+            using (DbConnection con = Open(ConnectionStr))
             using (DbCommand cmd = con.CreateCommand())
             using (DbDataAdapter adapter = factory.CreateDataAdapter())
             {
-                con.ConnectionString = ConnectionStr;
-                con.Open();
                 cmd.CommandText = query;
                 cmd.CommandTimeout = timeout;
                 adapter.SelectCommand = cmd;
@@ -155,11 +153,9 @@ public class DBConnection : IDatabaseConnection
     {
         try
         {
-            using (DbConnection con = factory.CreateConnection())
+            using (DbConnection con = Open(connectionString))
             using (DbCommand command = con.CreateCommand())
             {
-                con.ConnectionString = connectionString;
-                con.Open();
                 command.CommandText = cmd;
                 command.ExecuteNonQuery();
             }
@@ -200,10 +196,8 @@ public class DBConnection : IDatabaseConnection
     {
         try
         {
-            using (DbConnection con = factory.CreateConnection())
+            using (DbConnection con = Open(connectionString))
             {
-                con.ConnectionString = connectionString;
-                con.Open();
                 return con.GetSchema(collectionName, restrictions).Rows.Count;
             }
         }
@@ -214,6 +208,14 @@ public class DBConnection : IDatabaseConnection
     }
 
     #endregion Schema
+
+    private DbConnection Open(string connectionStr)
+    {
+        DbConnection con = factory.CreateConnection();
+        con.ConnectionString = connectionStr;
+        con.Open();
+        return con;
+    }
 
     #region Not used by this tool
 
