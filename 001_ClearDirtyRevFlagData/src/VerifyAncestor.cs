@@ -169,8 +169,7 @@ namespace ClearDirtyRevFlag.Data
         #region ---------- Open and Close --------------
         /// <summary>
         /// Only stores the IDs and the level. Everything else stays null until SetValues runs, and
-        /// ChildT, AncestorT and AncestorState must be non-null before the icon steps in SetValues
-        /// run.
+        /// stays null when SetValues finds no row; then the type icons are empty and no state icon is set.
         /// </summary>
         public VerifyAncestor(long cUid, long aUid, int level)
         {
@@ -257,7 +256,7 @@ namespace ClearDirtyRevFlag.Data
             }
 
             // For the small document icons
-            switch (ChildT.ToUpper())
+            switch (ChildT?.ToUpper())
             {
                 // The type codes match the 'P' and 'A' values used in MainFilter. Any unknown type
                 // leaves the icon path empty.
@@ -274,7 +273,7 @@ namespace ClearDirtyRevFlag.Data
                     tBmpChild = "";
                     break;
             }
-            switch (AncestorT.ToUpper())
+            switch (AncestorT?.ToUpper())
             {
                 case "A":
                     tBmpAncestor = "pack://application:,,,/ClearDirtyRevFlag.View;component/Images/.SLDASM.BMP";
@@ -299,23 +298,23 @@ namespace ClearDirtyRevFlag.Data
 
             // If no state matches, stateBmpAncestor keeps its previous value, which is null on the
             // first call.
-            if (AncestorState.ToUpper() == released)
+            if (AncestorState?.ToUpper() == released)
             {
                 stateBmpAncestor = "pack://application:,,,/ClearDirtyRevFlag.View;component/Images/RELEASED.jpg";
             }
-            else if (AncestorState.ToUpper() == checkedIn)
+            else if (AncestorState?.ToUpper() == checkedIn)
             {
                 stateBmpAncestor = "pack://application:,,,/ClearDirtyRevFlag.View;component/Images/CHECKED_IN.jpg";
             }
-            else if (AncestorState.ToUpper() == checkedOut)
+            else if (AncestorState?.ToUpper() == checkedOut)
             {
                 stateBmpAncestor = "pack://application:,,,/ClearDirtyRevFlag.View;component/Images/CHECKED_OUT.jpg";
             }
-            else if (AncestorState.ToUpper() == newState)
+            else if (AncestorState?.ToUpper() == newState)
             {
                 stateBmpAncestor = "pack://application:,,,/ClearDirtyRevFlag.View;component/Images/NEW.jpg";
             }
-            else if (AncestorState.ToUpper() == obsolete)
+            else if (AncestorState?.ToUpper() == obsolete)
             {
                 stateBmpAncestor = "pack://application:,,,/ClearDirtyRevFlag.View;component/Images/OBSOLETE.jpg";
             }
