@@ -124,6 +124,41 @@ public class DBConnection : IDatabaseConnection
     }
 
     /// <summary>
+    /// As GetAllValues(query), with the values bound to @p0, @p1 and so on.
+    /// </summary>
+    public List<string> GetAllValues(string query, params object[] values)
+    {
+        List<string> result = new List<string>();
+        try
+        {
+            using (DbConnection con = Open(connectionString))
+            using (DbCommand cmd = con.CreateCommand())
+            {
+                cmd.CommandText = query;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    DbParameter parameter = cmd.CreateParameter();
+                    parameter.ParameterName = "@p" + i;
+                    parameter.Value = values[i];
+                    cmd.Parameters.Add(parameter);
+                }
+                using (DbDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        result.Add(reader[0].ToString());
+                    }
+                }
+            }
+        }
+        catch (Exception)
+        {
+            result.Clear();
+        }
+        return result;
+    }
+
+    /// <summary>
     /// The first column of the first row, as text; "" when there is none or the query fails.
     /// </summary>
     public string GetValue(string query)

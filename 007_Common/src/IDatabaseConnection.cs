@@ -20,6 +20,7 @@ public interface IDatabaseConnection
     bool FieldIsNullable(string tableName, string fieldName);
     List<string> GetAllValues(string query);
     List<string> GetAllValues(string query, bool usingTempTable);
+    List<string> GetAllValues(string query, params object[] values);
     System.Data.DataTable GetDataTable(string query);
     /// <summary>
     /// The timeout and the out values for error and query time vary by overload, and ConnectionStr

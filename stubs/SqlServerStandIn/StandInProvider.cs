@@ -1,7 +1,8 @@
 // Stand-in for SQL Server, which can't run here: an ADO.NET provider over Mono.Data.Sqlite,
 // registered under the invariant name SqlServerStandIn in the system.data/DbProviderFactories
 // section of a program's config. Each command's T-SQL is rewritten into SQLite's forms (TOP n,
-// GETDATE(), GETDATE() - n, the [DBO]. prefix, INT IDENTITY(1,1) NOT NULL) and executed for real.
+// GETDATE(), GETDATE() - n, the [DBO]. prefix, INT IDENTITY(1,1) NOT NULL) and executed for real;
+// an empty IN list, which SQLite accepts, is refused as SQL Server refuses it.
 // PdmSchema.sql beside it holds the PDM's tables.
 using System;
 using System.Data;
@@ -170,6 +171,10 @@ namespace SqlServerStandIn
 
         public static string ToSqlite(string sql)
         {
+            if (Regex.IsMatch(sql, @"\bIN\s*\(\s*\)", RegexOptions.IgnoreCase))
+            {
+                throw new SqliteException("Incorrect syntax near ')'.");
+            }
             sql = Regex.Replace(sql, @"\[DBO\]\.", "", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)\s+NOT\s+NULL", "INTEGER PRIMARY KEY AUTOINCREMENT NOT NULL", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bGETDATE\(\)\s*-\s*(\d+)", "datetime('now', 'localtime', '-$1 days')", RegexOptions.IgnoreCase);

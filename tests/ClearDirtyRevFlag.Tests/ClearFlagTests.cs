@@ -152,6 +152,11 @@ namespace ClearDirtyRevFlag.Tests
             Assert.Equal(new[] { "1", "10" }, FlaggedDocuments());
             Assert.Empty(vm.RemoveFlagBackgroundMethod.AncestorsCleared);
             Assert.Equal(new[] { "1:2:1::tester" }, Events());
+
+            // No ancestor cleared: the results show the child and an empty ancestor list.
+            vm.UpdateResults();
+            Assert.Equal(new[] { "PRT-1" }, ItemIds(vm.ChildrenCleared));
+            Assert.Empty(vm.AncestorsCleared.Rows);
         }
 
         [Fact]
@@ -175,6 +180,11 @@ namespace ClearDirtyRevFlag.Tests
             Assert.EndsWith("/Images/.SLDASM.BMP", parent.TBmpAncestor);
             Assert.EndsWith("/Images/RELEASED.jpg", parent.StateBmpAncestor);
 
+            // A pair whose ancestor is gone finds no detail row: no icons, and no failure.
+            VerifyAncestor deleted = new VerifyAncestor(2, 99, 1);
+            deleted.SetValues();
+            Assert.Equal(new object[] { null, "", "" }, new object[] { deleted.AncestorId, deleted.TBmpAncestor, deleted.TBmpChild });
+
             // As MainWindow does on the verify view's OK: the parent confirmed, the grandparent not.
             parent.IsChecked = true;
             vm.vmVerifyDialog.AncestorsForVerification = method.AncestorsForVerification;
@@ -188,6 +198,29 @@ namespace ClearDirtyRevFlag.Tests
             Assert.Equal(new[] { "10" }, FlaggedDocuments());
             Assert.Equal(new long[] { 1 }, method.AncestorsCleared);
             Assert.Equal(new[] { "1:2:1::tester", "1:3:1::tester", "1:7:10::tester", "2:::1:tester" }, Events().OrderBy(e => e));
+        }
+
+        [Fact]
+        public void Clear_ConfirmedGrandParentPair_ClearsAndLogsTheChildsLinkToTheParentBetween()
+        {
+            // PRT-1 has two revisions approved since TOP-ASM's approval, one since SUB-ASM's.
+            TestHost.Revision(1, "B", "tester", TestHost.DaysAgo(3));
+            TestHost.Revision(2, "C", "tester", TestHost.DaysAgo(5));
+
+            VMClearDirtyRevFlag vm = CheckAndRemove(2, 3, 7);
+            RemoveFlag_BackgroundMethod method = vm.RemoveFlagBackgroundMethod;
+            VerifyAncestor grandParent = Assert.Single(method.AncestorsForVerification);
+            Assert.Equal(2, grandParent.IAncestorLevel);
+
+            grandParent.IsChecked = true;
+            method.AncestorsVerified = method.AncestorsForVerification.ToList();
+            method.AncestorsForVerification.Clear();
+            RemoveFlags(vm);
+
+            Assert.True(method.AllOk, method.ErrorMessage);
+            Assert.Equal(new[] { "1>6" }, DirtyLinks());
+            Assert.Empty(FlaggedDocuments());
+            Assert.Equal(new[] { "1:2:1::tester", "1:3:1::tester", "1:7:10::tester", "2:::1:tester", "2:::10:tester" }, Events().OrderBy(e => e));
         }
 
         [Fact]

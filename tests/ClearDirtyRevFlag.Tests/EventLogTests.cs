@@ -39,6 +39,8 @@ namespace ClearDirtyRevFlag.Tests
             Events();
 
             Assert.Equal(new[] { "PRT-1/SUB-ASM", "SUB-ASM-2/TOP-ASM" }, LoadChildIds(10));
+            // A part has no descendants, so its log is empty.
+            Assert.Empty(LoadChildIds(2));
         }
 
         [Fact]

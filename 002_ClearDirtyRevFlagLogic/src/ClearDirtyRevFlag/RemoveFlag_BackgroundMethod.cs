@@ -455,21 +455,33 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
 
                 foreach (VerifyAncestor va in AncestorsVerified)
                 {
-                    // Only pairs the user confirmed are cleared, and only the single
-                    // child-to-ancestor link, not every link of that child.
+                    // Only pairs the user confirmed are cleared, and only the child's dirty links
+                    // to the parents through which the ancestor is reached, not every link of that
+                    // child. Above level 1 the pair has no link of its own.
                     if (va.IsChecked)
                     {
-                        string exec = $"UPDATE {Localizer.PcTable} SET PARENT_CHILD_REVISION_DIRTY_STATUS = 0 " +
-                            $"WHERE {Localizer.ChildUidField} = {va.ChildUid} AND {Localizer.ParentUidField} = {va.AncestorUid}";
-
-                        if (!SharedCode.DBConnection.ExecuteCommand(exec))
+                        string parents = "@p1";
+                        for (int level = 1; level < va.IAncestorLevel; level++)
                         {
-                            AllOk = false;
-                            ErrorMessage = "An error occurred while updating the PARENT_CHILD table in the database. No changes were made.";
-                            return;
+                            parents = $"SELECT {Localizer.ChildUidField} FROM {Localizer.PcTable} WHERE {Localizer.ParentUidField} IN ({parents})";
                         }
 
-                        AddToEventLog_PC(va.ChildUid, va.AncestorUid);
+                        foreach (string id in SharedCode.DBConnection.GetAllValues($"SELECT {Localizer.ParentUidField} FROM {Localizer.PcTable} " +
+                            $"WHERE {Localizer.ChildUidField} = @p0 AND PARENT_CHILD_REVISION_DIRTY_STATUS = 1 AND {Localizer.ParentUidField} IN ({parents})", va.ChildUid, va.AncestorUid))
+                        {
+                            long parentUid = long.Parse(id);
+                            string exec = $"UPDATE {Localizer.PcTable} SET PARENT_CHILD_REVISION_DIRTY_STATUS = 0 " +
+                                $"WHERE {Localizer.ChildUidField} = {va.ChildUid} AND {Localizer.ParentUidField} = {parentUid}";
+
+                            if (!SharedCode.DBConnection.ExecuteCommand(exec))
+                            {
+                                AllOk = false;
+                                ErrorMessage = "An error occurred while updating the PARENT_CHILD table in the database. No changes were made.";
+                                return;
+                            }
+
+                            AddToEventLog_PC(va.ChildUid, parentUid);
+                        }
                     }
                 }
             }

@@ -124,9 +124,9 @@ namespace ClearDirtyRevFlag.Logic.EventLog
             sb.Append("FROM " + Localizer.DocTable + " AS C INNER JOIN DR_FLAG_EVENT_LOG AS E ");
             sb.Append("ON C." + Localizer.UidField + " = E.CHILD_UNIQUE_ID INNER JOIN " + Localizer.DocTable + " AS P ");
             sb.Append("ON E.PARENT_UNIQUE_ID = P." + Localizer.UidField + " ");
-            // With no descendants the join yields an empty IN list, which is not valid SQL, so an
-            // assembly with no children cannot load a log.
-            sb.Append("WHERE E.CHILD_UNIQUE_ID IN (" + string.Join(",", descendants) + ") ");
+            // With no descendants the list is NULL, as an empty IN list is not valid SQL, so an
+            // assembly with no children loads an empty log.
+            sb.Append("WHERE E.CHILD_UNIQUE_ID IN (" + (descendants.Count > 0 ? string.Join(",", descendants) : "NULL") + ") ");
 
             // An empty result means the assembly has no approved revision, so every logged event
             // for its descendants is returned rather than only those after the latest approval.

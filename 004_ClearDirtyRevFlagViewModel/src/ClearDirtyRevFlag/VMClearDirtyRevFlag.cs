@@ -259,8 +259,8 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
 
         public void UpdateResults()
         {
-            // If ChildUids is empty this yields "IN ()", which the database rejects; the same
-            // holds for AncestorsCleared below.
+            // An empty ChildUids becomes "IN (NULL)", as the database rejects "IN ()", and gives an
+            // empty table; the same holds for AncestorsCleared below.
             string childQuery = "SELECT " +
                                 Localizer.StateField + " AS [STATE], " +
                                 Localizer.TField + " AS [T], " +
@@ -271,7 +271,7 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
                                 Localizer.LastModifiedDate + " " +
                                 "FROM " + Localizer.DocTable + " " +
                                 "WHERE " + Localizer.UidField + " IN (" +
-                                string.Join(",", RemoveFlagBackgroundMethod.ChildUids) + ")";
+                                (RemoveFlagBackgroundMethod.ChildUids.Count > 0 ? string.Join(",", RemoveFlagBackgroundMethod.ChildUids) : "NULL") + ")";
             string ancestorQuery = "SELECT " +
                                 Localizer.StateField + " AS [STATE], " +
                                 Localizer.TField + " AS [T], " +
@@ -282,7 +282,7 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
                                 Localizer.LastModifiedDate + " " +
                                 "FROM " + Localizer.DocTable + " " +
                                 "WHERE " + Localizer.UidField + " IN (" +
-                                string.Join(",", RemoveFlagBackgroundMethod.AncestorsCleared) + ")";
+                                (RemoveFlagBackgroundMethod.AncestorsCleared.Count > 0 ? string.Join(",", RemoveFlagBackgroundMethod.AncestorsCleared) : "NULL") + ")";
             ChildrenCleared = SharedCode.DBConnection.GetDataTable(childQuery);
             AncestorsCleared = SharedCode.DBConnection.GetDataTable(ancestorQuery);
 
