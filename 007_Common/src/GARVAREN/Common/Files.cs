@@ -258,11 +258,18 @@ namespace GARVAREN.Common
         /// </summary>
         internal static bool CreateFolder(string folder)
         {
-            // Windows synch is switched off around each server write and back on afterwards. If
-            // the call in between throws, it stays off.
+            // Windows synch is switched off around each server write and back on afterwards, also
+            // when the call in between throws.
+            bool existed;
             MyMwPdmApi.DisableWindowsSynch();
-            var existed = MyMwPdmApi.CreateFolder(folder);
-            MyMwPdmApi.EnableWindowsSynch();
+            try
+            {
+                existed = MyMwPdmApi.CreateFolder(folder);
+            }
+            finally
+            {
+                MyMwPdmApi.EnableWindowsSynch();
+            }
             return existed;
         }
 
@@ -274,11 +281,17 @@ namespace GARVAREN.Common
             if (existed)
             {
                 MyMwPdmApi.DisableWindowsSynch();
-                MyMwPdmApi.DeleteFile(file);
+                try
+                {
+                    MyMwPdmApi.DeleteFile(file);
+                }
+                finally
+                {
+                    MyMwPdmApi.EnableWindowsSynch();
+                }
                 // The file is assumed gone once DeleteFile returns; the server's outcome is not
                 // checked here (compare DeleteFileSafe).
                 existed = false;
-                MyMwPdmApi.EnableWindowsSynch();
             }
             return !existed;
         }
@@ -302,8 +315,14 @@ namespace GARVAREN.Common
                     if (headClear)
                     {
                         MyMwPdmApi.DisableWindowsSynch();
-                        result = MyMwPdmApi.CopyFileUsingDbwAclServer(origFile, newFile);
-                        MyMwPdmApi.EnableWindowsSynch();
+                        try
+                        {
+                            result = MyMwPdmApi.CopyFileUsingDbwAclServer(origFile, newFile);
+                        }
+                        finally
+                        {
+                            MyMwPdmApi.EnableWindowsSynch();
+                        }
                     }
                 }
             }

@@ -98,9 +98,10 @@ namespace GARVAREN.Common
         {
             try
             {
-                // Uses the default registry view. A 32-bit process reads the Wow6432Node branch
-                // here; a 64-bit process does not.
-                using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regKey))
+                // Opens the 32-bit view explicitly, so a 64-bit process reads the Wow6432Node
+                // branch too.
+                using (RegistryKey hive = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                using (RegistryKey key = hive.OpenSubKey(regKey))
                 {
                     if (key != null)
                     {

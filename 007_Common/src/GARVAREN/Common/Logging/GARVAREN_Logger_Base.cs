@@ -546,9 +546,8 @@ namespace GARVAREN.Common.Logging
         {
             try
             {
-                // The file is overwritten in full, so any other keys in it are lost. Write errors
-                // are swallowed, and a null LogOptionsFile makes the constructor throw into that
-                // same catch.
+                // The file is overwritten in full, so any other keys in it are lost. Write errors,
+                // and a null LogOptionsFile that makes the constructor throw, go to the error log.
                 using (StreamWriter sw = new StreamWriter(LogOptionsFile, false))
                 {
                     sw.WriteLine(debugOptOn + "=" + DebugEnabled);
@@ -557,8 +556,9 @@ namespace GARVAREN.Common.Logging
                     sw.Close();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                WriteError(ex, "Unable to save the log options to " + LogOptionsFile, GetType().FullName, MethodBase.GetCurrentMethod().ToString());
             }
         }
 

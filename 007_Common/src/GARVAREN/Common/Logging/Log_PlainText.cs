@@ -129,6 +129,7 @@ namespace GARVAREN.Common.Logging
         protected string CreateStringFromArray(object[] parameters)
         {
             StringBuilder sb = new StringBuilder("");
+            bool first = true;
 
             foreach (object param in parameters)
             {
@@ -148,11 +149,12 @@ namespace GARVAREN.Common.Logging
                 {
                     item = "NULL";
                 }
-                // Checking the built text rather than a position means a leading empty item gets
-                // no separator. For example, {"", "x"} gives "x".
-                if (sb.ToString() == "")
+                // Every item after the first gets a separator, even after an empty one. For
+                // example, {"", "x"} gives "|x".
+                if (first)
                 {
                     sb.Append(item);
+                    first = false;
                 }
                 else
                 {

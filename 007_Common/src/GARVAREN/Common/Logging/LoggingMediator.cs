@@ -1,6 +1,7 @@
 using GARVAREN.Common;
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Reflection;
 
 namespace GARVAREN.Common.Logging
@@ -86,8 +87,6 @@ namespace GARVAREN.Common.Logging
             if (logger == null)
             {
                 // Most calls pass an empty name, so this is the usual path.
-                // Assembly.GetCallingAssembly() here sees the mediator's own assembly unless the
-                // call is inlined, so it can miss and fall through to the last logger.
                 logger = GuessLogger();  //my caller was deep
             }
 
@@ -144,8 +143,18 @@ namespace GARVAREN.Common.Logging
             ILogger logger = null;
 
             // Cut to the first segment here as well. GetLoggerByName splits again, which changes
-            // nothing for an undotted name.
-            Assembly ass = Assembly.GetCallingAssembly();
+            // nothing for an undotted name. The caller is the first frame outside this assembly;
+            // Assembly.GetCallingAssembly() here would only see the mediator's own assembly.
+            Assembly ass = null;
+            foreach (StackFrame frame in new StackTrace().GetFrames())
+            {
+                Type type = frame.GetMethod()?.DeclaringType;
+                if (type != null && type.Assembly != typeof(LoggingMediator).Assembly)
+                {
+                    ass = type.Assembly;
+                    break;
+                }
+            }
 
             if (ass != null)
             {
