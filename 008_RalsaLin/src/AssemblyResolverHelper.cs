@@ -15,7 +15,7 @@ namespace RalsaLin
             Assembly objExecutingAssemblies = null;
 
             //Get the dll/assembly name
-            string strArgName = args.Name.Substring(0, args.Name.IndexOf(","));
+            string strArgName = args.Name.Split(',')[0];
 
             //Sample App folder we want to load DLL from
             string strAssemblyPath = @"C:\Program Files (x86)\Common Files\Mechworks\GARVAREN\Shared";

@@ -9,7 +9,9 @@ namespace RalsaLin
     {
         public bool ExecuteScript(MwPDMApi.Application pAppl)
         {
-            // Support for loading custom Mechworks Shared DLLs
+            // Support for loading custom Mechworks Shared DLLs; removed first, so it is attached once
+            // however often the script runs
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolverHelper.MyResolveEventHandler);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolverHelper.MyResolveEventHandler);
 
             // Show the event log window for assembly structure
@@ -33,7 +35,9 @@ namespace RalsaLin
     { 
         public bool ExecuteScript(MwPDMApi.Application pAppl)
         {
-            // Support for loading custom Mechworks Shared DLLs
+            // Support for loading custom Mechworks Shared DLLs; removed first, so it is attached once
+            // however often the script runs
+            AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(AssemblyResolverHelper.MyResolveEventHandler);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(AssemblyResolverHelper.MyResolveEventHandler);
 
                         // Call the Clear Dirty Flag tool

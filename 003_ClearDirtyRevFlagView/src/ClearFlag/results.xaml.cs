@@ -16,7 +16,7 @@ namespace ClearDirtyRevFlag.View.ClearFlag
 
         /// <summary>
         /// Runs when the grid loads and replaces the first two generated columns with 25-pixel icon
-        /// columns. If no columns are generated yet, it does nothing.
+        /// columns, once. If no columns are generated yet, it does nothing.
         /// </summary>
         private void ChildrenLoaded(object sender, RoutedEventArgs e)
         {
@@ -46,6 +46,8 @@ namespace ClearDirtyRevFlag.View.ClearFlag
                         c.Header = c.Header.ToString().Replace("_", "__");
                     }
                 }
+                // Done once: a second Loaded would double the underscores again.
+                gridChildrenCleared.Loaded -= ChildrenLoaded;
             }
         }   
         
@@ -79,6 +81,7 @@ namespace ClearDirtyRevFlag.View.ClearFlag
                         c.Header = c.Header.ToString().Replace("_", "__");
                     }
                 }
+                gridAncestorsCleared.Loaded -= Ancestors_Loaded;
             }
         }
     }
