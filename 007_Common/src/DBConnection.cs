@@ -34,6 +34,14 @@ public class DBConnection : IDatabaseConnection
     /// </summary>
     public DataTable GetDataTable(string query, string ConnectionStr, int timeout, out decimal queryTime, out bool error)
     {
+        return GetDataTable(query, ConnectionStr, timeout, new object[0], out queryTime, out error);
+    }
+
+    /// <summary>
+    /// Every query runs here, with the values bound to @p0, @p1 and so on.
+    /// </summary>
+    private DataTable GetDataTable(string query, string ConnectionStr, int timeout, object[] values, out decimal queryTime, out bool error)
+    {
         DateTime start = DateTime.Now;
         DataTable dt = new DataTable();
         error = false;
@@ -45,6 +53,13 @@ public class DBConnection : IDatabaseConnection
             {
                 cmd.CommandText = query;
                 cmd.CommandTimeout = timeout;
+                for (int i = 0; i < values.Length; i++)
+                {
+                    DbParameter parameter = cmd.CreateParameter();
+                    parameter.ParameterName = "@p" + i;
+                    parameter.Value = values[i];
+                    cmd.Parameters.Add(parameter);
+                }
                 adapter.SelectCommand = cmd;
                 adapter.Fill(dt);
             }
@@ -101,13 +116,21 @@ public class DBConnection : IDatabaseConnection
         return GetDataTable(query, ConnectionStr, defaultTimeout, out error);
     }
 
-    /// <summary>
-    /// The first column of every row, as text; empty when the query fails.
-    /// </summary>
     public List<string> GetAllValues(string query)
     {
+        return GetAllValues(query, new object[0]);
+    }
+
+    /// <summary>
+    /// The first column of every row, as text, with the values bound to @p0, @p1 and so on; empty
+    /// when the query fails.
+    /// </summary>
+    public List<string> GetAllValues(string query, params object[] parameters)
+    {
         List<string> values = new List<string>();
-        DataTable dt = GetDataTable(query);
+        decimal queryTime;
+        bool error;
+        DataTable dt = GetDataTable(query, connectionString, defaultTimeout, parameters, out queryTime, out error);
         if (dt != null)
         {
             foreach (DataRow row in dt.Rows)
@@ -121,41 +144,6 @@ public class DBConnection : IDatabaseConnection
     public List<string> GetAllValues(string query, bool usingTempTable)
     {
         return GetAllValues(query);
-    }
-
-    /// <summary>
-    /// As GetAllValues(query), with the values bound to @p0, @p1 and so on.
-    /// </summary>
-    public List<string> GetAllValues(string query, params object[] values)
-    {
-        List<string> result = new List<string>();
-        try
-        {
-            using (DbConnection con = Open(connectionString))
-            using (DbCommand cmd = con.CreateCommand())
-            {
-                cmd.CommandText = query;
-                for (int i = 0; i < values.Length; i++)
-                {
-                    DbParameter parameter = cmd.CreateParameter();
-                    parameter.ParameterName = "@p" + i;
-                    parameter.Value = values[i];
-                    cmd.Parameters.Add(parameter);
-                }
-                using (DbDataReader reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        result.Add(reader[0].ToString());
-                    }
-                }
-            }
-        }
-        catch (Exception)
-        {
-            result.Clear();
-        }
-        return result;
     }
 
     /// <summary>
