@@ -1,6 +1,5 @@
 using GARVAREN.SharedCode;
 using System;
-using System.Security.Cryptography;
 
 namespace GARVAREN.Common
 {
@@ -46,7 +45,7 @@ namespace GARVAREN.Common
             bool result = false;
             // The "Safe" and plain variants differ only on the server side; locally both map to
             // the same System.IO helpers.
-            if (ShouldUseDbwAcServer(fld))
+            if (ShouldUseDbwAclServer(fld))
             {
                 result = FilesUsingDbwAclServer.CreateFolder(fld);
             }
@@ -62,7 +61,7 @@ namespace GARVAREN.Common
             bool result = false;
             // If either end of the copy is a protected path, the whole copy goes through the
             // server, so a local-to-network copy is still access-controlled.
-            if (ShouldUseDbwAcServer(origFile) || ShouldUseDbwAcServer(newFile))
+            if (ShouldUseDbwAclServer(origFile) || ShouldUseDbwAclServer(newFile))
             {
                 result = FilesUsingDbwAclServer.CopyFile(origFile, newFile, CanOverwrite);
             }
@@ -76,7 +75,7 @@ namespace GARVAREN.Common
         public static bool DeleteFile(string file)
         {
             bool result = false;
-            if (ShouldUseDbwAcServer(file))
+            if (ShouldUseDbwAclServer(file))
             {
                 result = FilesUsingDbwAclServer.DeleteFile(file);
             }
@@ -90,7 +89,7 @@ namespace GARVAREN.Common
         public static bool CreateFolderSafe(string fld)
         {
             bool result = false;
-            if (ShouldUseDbwAcServer(fld))
+            if (ShouldUseDbwAclServer(fld))
             {
                 result = FilesUsingDbwAclServer.CreateFolderSafe(fld);
             }
@@ -106,7 +105,7 @@ namespace GARVAREN.Common
         public static bool CopyFileSafe(string origFile, string newFile, bool CanOverwrite)
         {
             bool result = false;
-            if (ShouldUseDbwAcServer(origFile) || ShouldUseDbwAcServer(newFile))
+            if (ShouldUseDbwAclServer(origFile) || ShouldUseDbwAclServer(newFile))
             {
                 result = FilesUsingDbwAclServer.CopyFileSafe(origFile, newFile, CanOverwrite);
             }
@@ -120,7 +119,7 @@ namespace GARVAREN.Common
         public static bool DeleteFileSafe(string file)
         {
             bool result = false;
-            if (ShouldUseDbwAcServer(file))
+            if (ShouldUseDbwAclServer(file))
             {
                 result = FilesUsingDbwAclServer.DeleteFileSafe(file);
             }
@@ -138,7 +137,7 @@ namespace GARVAREN.Common
         public static bool FileExists(string file)
         {
             bool result = false;
-            if (ShouldUseDbwAcServer(file))
+            if (ShouldUseDbwAclServer(file))
             {
                 result = FilesUsingDbwAclServer.FileExists(file);
             }
@@ -153,7 +152,7 @@ namespace GARVAREN.Common
         public static bool FolderExists(string fldr)
         {
             bool result = false;
-            if (ShouldUseDbwAcServer(fldr))
+            if (ShouldUseDbwAclServer(fldr))
             {
                 result = FilesUsingDbwAclServer.FolderExists(fldr);
             }
@@ -201,7 +200,7 @@ namespace GARVAREN.Common
         /// Returns false for every path while the server option is off, so all calls fall back to
         /// System.IO.
         /// </summary>
-        private static bool ShouldUseDbwAcServer(string path)
+        private static bool ShouldUseDbwAclServer(string path)
         {
             bool result = false;
             if (DbwAclServerEnabled)
@@ -260,17 +259,17 @@ namespace GARVAREN.Common
         {
             // Windows synch is switched off around each server write and back on afterwards, also
             // when the call in between throws.
-            bool existed;
+            bool created;
             MyMwPdmApi.DisableWindowsSynch();
             try
             {
-                existed = MyMwPdmApi.CreateFolder(folder);
+                created = MyMwPdmApi.CreateFolder(folder);
             }
             finally
             {
                 MyMwPdmApi.EnableWindowsSynch();
             }
-            return existed;
+            return created;
         }
 
         internal static bool DeleteFile(string file)

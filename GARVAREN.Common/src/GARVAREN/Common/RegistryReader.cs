@@ -1,8 +1,6 @@
 using GARVAREN.SharedCode;
 using Microsoft.Win32;
 using System;
-using System.Security.Cryptography;
-using System.Windows.Media.Effects;
 
 namespace GARVAREN.Common
 {
