@@ -19,7 +19,7 @@ namespace GARVAREN.Common.Logging
 
         /// <summary>
         /// Retention in days when no valid value comes from the options file; SetInitialLogDays
-        /// also resets to 7 directly, so change both together.
+        /// resets to it before reading the file.
         /// </summary>
         private const int defaultLogDays = 7;
         /// <summary>
@@ -490,25 +490,25 @@ namespace GARVAREN.Common.Logging
             TraceStart(GetType().FullName, MethodBase.GetCurrentMethod().ToString());
             // The retention is reset before the file is read, so a missing or invalid value leaves
             // 7 days, not the last value set.
-            _logDays = 7;
+            _logDays = defaultLogDays;
             if (LogOptionsFile != null)
             {
                 if (File.Exists(LogOptionsFile))
                 {
-                    string days = GetValueFromFile(LogOptionsFile, logDaysOpt, "=");
+                    string value = GetValueFromFile(LogOptionsFile, logDaysOpt, "=");
                     int i;
                     // A number outside 1..30 parses but SetLogDays drops it, so the retention
                     // stays 7.
-                    if (days != "" && Int32.TryParse(days, out i))
+                    if (value != "" && Int32.TryParse(value, out i))
                     {
                         SetLogDays(i);
                     }
 
                     //now check for the log option file to enable/disable logging
-                    days = GetValueFromFile(LogOptionsFile, debugOptOn, "=").ToUpper();
+                    value = GetValueFromFile(LogOptionsFile, debugOptOn, "=").ToUpper();
                     // Only 0, FALSE, F or NO (any case) turn logging off; a missing key gives ""
                     // and turns it on. SaveLogOptionsToFile writes True/False, which round-trip.
-                    if (days == "0" || days == "FALSE" || days == "F" || days == "NO")
+                    if (value == "0" || value == "FALSE" || value == "F" || value == "NO")
                     {
                         DisableDebugAndTraceLogging();
                     }
@@ -517,8 +517,8 @@ namespace GARVAREN.Common.Logging
                         EnableDebugAndTraceLogging();
                     }
 
-                    days = GetValueFromFile(LogOptionsFile, infoOptOn, "=").ToUpper();
-                    if (days == "0" || days == "FALSE" || days == "F" || days == "NO")
+                    value = GetValueFromFile(LogOptionsFile, infoOptOn, "=").ToUpper();
+                    if (value == "0" || value == "FALSE" || value == "F" || value == "NO")
                     {
                         DisableInfoAndWarningLogging();
                     }
@@ -764,16 +764,16 @@ namespace GARVAREN.Common.Logging
                                 // may itself contain "=".
                                 if (split > 0 && split < row.Length - 1)
                                 {
-                                    string field2 = row.Substring(0, split);
-                                    string val2 = row.Substring(split + 1);
-                                    field2 = field2.Trim();
-                                    val2 = val2.Trim();
+                                    string rowField = row.Substring(0, split);
+                                    string rowValue = row.Substring(split + 1);
+                                    rowField = rowField.Trim();
+                                    rowValue = rowValue.Trim();
 
                                     // The first matching line wins and later duplicates are
                                     // ignored.
-                                    if (field2.ToUpper() == field.ToUpper())
+                                    if (rowField.ToUpper() == field.ToUpper())
                                     {
-                                        val = val2;
+                                        val = rowValue;
                                         break;
                                     }
                                 }
@@ -860,10 +860,10 @@ namespace GARVAREN.Common.Logging
             // layout from LogFolder.
             string TodaysFolder = SharedCode.General_Library.GetDateAndTimeString().Substring(0, 8);
 
-            DirectoryInfo dInfo2 = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "MechWorks_PDM", applicationName, TodaysFolder));
+            DirectoryInfo todaysFolderInfo = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "MechWorks_PDM", applicationName, TodaysFolder));
             // Only files inside today's time subfolders are collected; a missing date folder makes
             // GetDirectories throw.
-            foreach (var logFolder in dInfo2.GetDirectories())
+            foreach (var logFolder in todaysFolderInfo.GetDirectories())
             {
                 var files = logFolder.GetFiles();
                 foreach (var file in files)

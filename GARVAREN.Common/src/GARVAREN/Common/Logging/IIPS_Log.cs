@@ -3,7 +3,7 @@ using System;
 
 namespace GARVAREN.Common.Logging
 {
-    #region GARVAREN_TraceLog (base interface)
+    #region IIPS_Log (base interface)
 
     /// <summary>
     /// Per-level file writer. Writes to a fixed file and does not check the level; that is left to

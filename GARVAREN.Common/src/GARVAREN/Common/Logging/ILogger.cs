@@ -1,5 +1,4 @@
 using System;
-using GARVAREN.Common.Logging;
 
 namespace GARVAREN.Common.Logging
 {

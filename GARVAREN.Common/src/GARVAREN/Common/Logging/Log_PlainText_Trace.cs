@@ -1,6 +1,3 @@
-using GARVAREN.Common;
-
-
 namespace GARVAREN.Common.Logging
 {
     /// <summary>

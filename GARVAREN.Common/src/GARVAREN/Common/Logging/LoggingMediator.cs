@@ -1,4 +1,3 @@
-using GARVAREN.Common;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -145,28 +144,28 @@ namespace GARVAREN.Common.Logging
             // Cut to the first segment here as well. GetLoggerByName splits again, which changes
             // nothing for an undotted name. The caller is the first frame outside this assembly;
             // Assembly.GetCallingAssembly() here would only see the mediator's own assembly.
-            Assembly ass = null;
+            Assembly callingAssembly = null;
             foreach (StackFrame frame in new StackTrace().GetFrames())
             {
                 Type type = frame.GetMethod()?.DeclaringType;
                 if (type != null && type.Assembly != typeof(LoggingMediator).Assembly)
                 {
-                    ass = type.Assembly;
+                    callingAssembly = type.Assembly;
                     break;
                 }
             }
 
-            if (ass != null)
+            if (callingAssembly != null)
             {
 
-                string tstName = ass.GetName().Name;
+                string name = callingAssembly.GetName().Name;
                 //check for hierarchical or dotted name
-                if (tstName.Contains("."))
+                if (name.Contains("."))
                 {
-                    tstName = tstName.Substring(0, tstName.IndexOf("."));
+                    name = name.Substring(0, name.IndexOf("."));
                 }
 
-                logger = GetLoggerByName(tstName);
+                logger = GetLoggerByName(name);
             }
 
             return logger;
