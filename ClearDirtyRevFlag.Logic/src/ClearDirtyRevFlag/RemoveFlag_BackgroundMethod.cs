@@ -1,4 +1,3 @@
-using GARVAREN.Common;
 using GARVAREN.Common.BackgroundMethods;
 using GARVAREN.Common.Logging;
 using System;
@@ -7,7 +6,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Text;
 using ClearDirtyRevFlag.Data;
-using static ClearDirtyRevFlag.Data.AppLogger;
 
 namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
 {
@@ -153,8 +151,7 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
                 if (!ancestors.Contains(ancestorUid))
                 {
                     ancestors.Add(ancestorUid);
-                    int nextLevel = level + 1;
-                    GetAncestors(ancestorUid, ref ancestors, checkRevision, nextLevel, originalChildUid);
+                    GetAncestors(ancestorUid, ref ancestors, checkRevision, level + 1, originalChildUid);
                 }
             }
         }
@@ -190,7 +187,7 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
 
 
         /// <summary>
-        /// Determines whether the event log table exists, and if it does, verifies that is has
+        /// Determines whether the event log table exists, and if it does, verifies that it has
         /// all the needed fields; or else it creates the event log table with all the needed fields.
         /// </summary>
         /// <returns>True if no errors occurred</returns>
@@ -258,7 +255,7 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
         /// <summary>
         /// Add the cleared dirty status flag to the event log for the specified descendant.
         /// </summary>
-        /// <param name="childUid">Unqiue id of the descendant document</param>
+        /// <param name="childUid">Unique id of the descendant document</param>
         /// <param name="parentUid">Unique id of the parent document</param>
         private void AddToEventLog_PC(long childUid, long parentUid)
         {
@@ -284,7 +281,7 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
         /// <summary>
         /// Add the cleared dirty revision flag to the event log for the specified ancestor.
         /// </summary>
-        /// <param name="ancestorUid">Unqiue id of the ancestor document</param>
+        /// <param name="ancestorUid">Unique id of the ancestor document</param>
         private void AddToEventLog_Doc(long ancestorUid)
         {
             string execute = $"INSERT INTO DR_FLAG_EVENT_LOG " +
@@ -402,13 +399,13 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
 
             foreach (string id in allUids)
             {
-                long parentUid = long.Parse(id);
-                GetAncestors(parentUid, ref AncestorsOfNotCheckedChildren, false, 1, parentUid);
+                long childUid = long.Parse(id);
+                GetAncestors(childUid, ref AncestorsOfNotCheckedChildren, false, 1, childUid);
             }
 
 
             ctr++;
-            backgroundProcessing?.UpdateMainProgressBar(ctr, $"Clearing the PARENT_CHILD flag for all selected children...");
+            backgroundProcessing?.UpdateMainProgressBar(ctr, "Clearing the PARENT_CHILD flag for all selected children...");
 
             // In the case where ancestors with multiple revisions approved are verified, the PARENT_CHILD flag needs to be
             // cleared for the specific ancestors the user selected in the dialog
@@ -504,7 +501,7 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
 
             // Clear DIRTY_REVISION_FLAG for ancestors
             ctr++;
-            backgroundProcessing?.UpdateMainProgressBar(ctr, $"Clearing the DOCUMENT flag for some ancestors...");
+            backgroundProcessing?.UpdateMainProgressBar(ctr, "Clearing the DOCUMENT flag for some ancestors...");
 
             if (AncestorsVerified.Count > 0)
             {
@@ -539,8 +536,7 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
 
                 foreach (string id in verifiedAncestors)
                 {
-                    long verifiedUid = long.Parse(id);
-                    AncestorsCleared.Add(verifiedUid);
+                    AncestorsCleared.Add(long.Parse(id));
                 }
 
                 if (AncestorsCleared.Count > 0)
@@ -569,20 +565,19 @@ namespace ClearDirtyRevFlag.Logic.ClearDirtyRevFlag
                 // Most common scenario
 
                 // Construct sql statement
-                string filter2 = "WHERE " + Localizer.UidField + " IN (" + string.Join(",", AncestorsOfCheckedChildren) + ")";
+                string filter = "WHERE " + Localizer.UidField + " IN (" + string.Join(",", AncestorsOfCheckedChildren) + ")";
 
                 if (AncestorsOfNotCheckedChildren.Count > 0)
                 {
-                    filter2 += " AND " + Localizer.UidField + " NOT IN (" + string.Join(",", AncestorsOfNotCheckedChildren) + ")";
+                    filter += " AND " + Localizer.UidField + " NOT IN (" + string.Join(",", AncestorsOfNotCheckedChildren) + ")";
                 }
 
-                List<string> verifiedAncestors2 = SharedCode.DBConnection.GetAllValues(
-                    "SELECT " + Localizer.UidField + " FROM " + Localizer.DocTable + " " + filter2);
+                List<string> verifiedAncestors = SharedCode.DBConnection.GetAllValues(
+                    "SELECT " + Localizer.UidField + " FROM " + Localizer.DocTable + " " + filter);
 
-                foreach (string id in verifiedAncestors2)
+                foreach (string id in verifiedAncestors)
                 {
-                    long verifiedUid = long.Parse(id);
-                    AncestorsCleared.Add(verifiedUid);
+                    AncestorsCleared.Add(long.Parse(id));
                 }
 
                 // Clear Flags for AncestorsCleared

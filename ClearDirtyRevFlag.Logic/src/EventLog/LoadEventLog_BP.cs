@@ -1,4 +1,3 @@
-using GARVAREN.Common;
 using GARVAREN.Common.BackgroundMethods;
 using GARVAREN.Common.Logging;
 using System;
@@ -7,7 +6,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Text;
 using ClearDirtyRevFlag.Data;
-using static ClearDirtyRevFlag.Data.AppLogger;
 
 namespace ClearDirtyRevFlag.Logic.EventLog
 {
@@ -109,7 +107,7 @@ namespace ClearDirtyRevFlag.Logic.EventLog
             // assembly itself is never added, only its children at any depth.
             List<long> descendants = new List<long>();
 
-            // Get unique ids of all descendats
+            // Get unique ids of all descendants
             GetDescendants(AsmUid, ref descendants);
 
             // Get last revision approval date
