@@ -131,15 +131,15 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
             }
         }
 
-        bool onlyDisplyApprovedByMe;
+        bool onlyDisplayApprovedByMe;
         public bool OnlyDisplayApprovedByMe
         {
-            get { return onlyDisplyApprovedByMe; }
+            get { return onlyDisplayApprovedByMe; }
             set
             {
-                if (onlyDisplyApprovedByMe != value)
+                if (onlyDisplayApprovedByMe != value)
                 {
-                    onlyDisplyApprovedByMe = value;
+                    onlyDisplayApprovedByMe = value;
                     OnPropertyChanged("OnlyDisplayApprovedByMe");
                     // Changing either filter option reruns the search at once, which also clears
                     // all checks.
@@ -461,8 +461,7 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
                 sb.Append("ORDER BY D." + Localizer.IdField);
 
                 //Get Data Table
-                DataTable dataTable = SharedCode.DBConnection.GetDataTable(sb.ToString());
-                ChildrenCausingDirtyStatus = dataTable;
+                ChildrenCausingDirtyStatus = SharedCode.DBConnection.GetDataTable(sb.ToString());
             }
             catch (Exception ex)
             {
@@ -566,7 +565,7 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
 
         public void SaveUserOptions()
         {
-            string filePath = Path.Combine(SharedCode.MyMwPdmApi.MyUserFolder, "ClearDirtyRevFlag.par");
+            string filePath = Path.Combine(SharedCode.MyMwPdmApi.MyUserFolder, Constants.UserOptionsName);
             try
             {
                 // The false argument overwrites the file on each save, and each option is written
@@ -588,7 +587,7 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
 
         public void LoadUserOptions()
         {
-            string filePath = Path.Combine(SharedCode.MyMwPdmApi.MyUserFolder, "ClearDirtyRevFlag.par");
+            string filePath = Path.Combine(SharedCode.MyMwPdmApi.MyUserFolder, Constants.UserOptionsName);
             try
             {
                 using (StreamReader sr = new StreamReader(filePath))

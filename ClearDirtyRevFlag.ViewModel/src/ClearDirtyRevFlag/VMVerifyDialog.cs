@@ -232,9 +232,7 @@ namespace ClearDirtyRevFlag.ViewModel.ClearDirtyRevFlag
         {
             // Each selected row holds both uids, so child and ancestor lists come from the same
             // rows in the same order.
-            List<VerifyAncestor> selectedRows = AncestorsForVerification.Where(x => x.IsSelected).ToList();
-
-            return selectedRows;
+            return AncestorsForVerification.Where(x => x.IsSelected).ToList();
         }
         private List<long> GetSelectedChildUids()
         {
