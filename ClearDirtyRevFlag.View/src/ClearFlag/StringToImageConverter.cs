@@ -1,8 +1,5 @@
 using System;
 using System.Windows.Data;
-using System.Windows.Controls;
-using System.Windows;
-using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace ClearDirtyRevFlag.View.ClearFlag
@@ -17,9 +14,6 @@ namespace ClearDirtyRevFlag.View.ClearFlag
         {
             try
             {
-                // This Image is set up but never returned; only the bitmap is used as the
-                // binding's Source.
-                Image state = new Image();
                 BitmapImage bitmapImage = new BitmapImage();                
 
                 bitmapImage.BeginInit();
@@ -56,9 +50,6 @@ namespace ClearDirtyRevFlag.View.ClearFlag
                 }
 
                 bitmapImage.EndInit();
-                state.Source = bitmapImage;
-                state.Stretch = System.Windows.Media.Stretch.None;
-                state.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
 
                     
                 return bitmapImage;
