@@ -22,9 +22,9 @@ namespace ClearDirtyRevFlag.Data
         public AppLogger()
         {
             // SharedCode is initialized before the NLog logger is created.
-            SharedCode.Initialize("ClearDirtyRevFlag");
+            SharedCode.Initialize(Constants.AppName);
 
-            this.logger = new GARVAREN_Logger_NLOG("ClearDirtyRevFlag");
+            this.logger = new GARVAREN_Logger_NLOG(Constants.AppName);
             this.logger.WriteDebug("Initialized Logger...");
         }
     }

@@ -47,7 +47,7 @@ public class Application : ApplicationInterface, ApplicationEvents
             // The handler is hooked once per instance, before SharedCode is touched, so the
             // libraries it needs can be resolved from these folders.
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);      // 2020-07-31 -- FIXES the problem of not using the updated dlls!
-            SharedCode.Initialize("ClearDirtyRevFlag");
+            SharedCode.Initialize(Constants.AppName);
             initialized = true;
             }
         }

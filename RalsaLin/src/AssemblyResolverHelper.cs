@@ -12,7 +12,7 @@ namespace RalsaLin
         /// </summary>
         internal static Assembly MyResolveEventHandler(object sender, ResolveEventArgs args)
         {
-            Assembly objExecutingAssemblies = null;
+            Assembly resolvedAssembly = null;
 
             //Get the dll/assembly name
             string strArgName = args.Name.Split(',')[0];
@@ -34,14 +34,14 @@ namespace RalsaLin
                 {
                     // A load failure is swallowed and null is returned, which lets the runtime
                     // report the original load error instead.
-                    objExecutingAssemblies = Assembly.LoadFrom(sAssemblyFileName);
+                    resolvedAssembly = Assembly.LoadFrom(sAssemblyFileName);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            return objExecutingAssemblies;
+            return resolvedAssembly;
         }
     }
 }
