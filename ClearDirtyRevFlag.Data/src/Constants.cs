@@ -1,5 +1,4 @@
 using System.Text;
-using Microsoft.Win32;
 
 namespace ClearDirtyRevFlag.Data
 {

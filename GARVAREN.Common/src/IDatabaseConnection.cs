@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-
 using System.Data;
-
 
 /// <summary>
 /// Database access shared by tools. Methods that return bool report success, and the out error flag
@@ -21,7 +19,7 @@ public interface IDatabaseConnection
     List<string> GetAllValues(string query);
     List<string> GetAllValues(string query, bool usingTempTable);
     List<string> GetAllValues(string query, params object[] values);
-    System.Data.DataTable GetDataTable(string query);
+    DataTable GetDataTable(string query);
     /// <summary>
     /// The timeout and the out values for error and query time vary by overload, and ConnectionStr
     /// targets a database other than the default one.
@@ -30,7 +28,7 @@ public interface IDatabaseConnection
     DataTable GetDataTable(string query, int timeout, out decimal queryTime);
     DataTable GetDataTable(string query, int timeout, out decimal queryTime, out bool error);
     DataTable GetDataTable(string query, out bool error);
-    System.Data.DataTable GetDataTable(string query, string ConnectionStr);
+    DataTable GetDataTable(string query, string ConnectionStr);
     DataTable GetDataTable(string query, string ConnectionStr, int timeout, out bool error);
     DataTable GetDataTable(string query, string ConnectionStr, int timeout, out decimal queryTime, out bool error);
     DataTable GetDataTable(string query, string ConnectionStr, out bool error);
@@ -44,7 +42,7 @@ public interface IDatabaseConnection
     long GetUidFromId(string id);
     string GetValue(string query);
     string GetValue(string query, bool usingTempTable);
-    System.String GetValueAvoidGarbageCollectorWait(System.String query);
+    string GetValueAvoidGarbageCollectorWait(string query);
     /// <summary>
     /// Checks to run before executing caller-supplied SQL text.
     /// </summary>
